@@ -1,0 +1,38 @@
+using System.Drawing;
+
+namespace DalnoLin.SSIS
+{
+	public class WarningOrError
+	{
+		private bool _isError;
+		private string _message;
+		
+		public WarningOrError(bool isError, string message)
+		{
+			_isError = isError;
+			_message = message;
+		}
+		
+		public bool IsError
+		{
+			get {return _isError;}
+		}
+		
+		public Icon Icon
+		{
+			get
+			{
+				if (_isError)
+				{
+					return SystemIcons.Exclamation;
+				}
+				return SystemIcons.Information;
+			}
+		}
+		
+		public string Message
+		{
+			get {return _message;}
+		}
+	}
+}
