@@ -14,6 +14,7 @@ using System.Runtime.InteropServices;
 
 using Microsoft.SqlServer.Dts.Runtime.Wrapper;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
+using StringHashtable = DalnoLin.SSIS.SSISUtility.StringHashtable;
 
 
 
