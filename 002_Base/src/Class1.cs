@@ -24,7 +24,7 @@ namespace DalnoLin.SSIS
             {
                 All.Add(dataType);
 
-                if(dataType.ToString().Contains("DT_I") || dataType.ToString().Contains("DT_UI"))
+                if((dataType.ToString().Contains("DT_I") && dataType != Microsoft.SqlServer.Dts.Runtime.Wrapper.DataType.DT_IMAGE) || dataType.ToString().Contains("DT_UI"))
                 {
                     IntegralValued.Add(dataType);
                 }

@@ -58,7 +58,7 @@ namespace DalnoLin.SSIS {
 					convertThis = errMsg.Substring(pFrom + 2, 8);
 				}
 				//  Converting Hex to Int16.
-				Int16 errCode = System.Convert.ToInt16(convertThis, 16);
+				Int32 errCode = System.Convert.ToInt32(convertThis, 16);
 				return md.GetErrorDescription(errCode);
 			} catch {
 				return errMsg;
@@ -1538,7 +1538,7 @@ DataTypeList
 
 				foreach( DataType dt in Enum.GetValues(typeof(DataType)) ) {
 					All.Add(dt);
-					if( dt.ToString().Contains("DT_I") || dt.ToString().Contains("DT_UI") ) {
+					if( (dt.ToString().Contains("DT_I") && dt != DataType.DT_IMAGE) || dt.ToString().Contains("DT_UI") ) {
 						IntegralValued.Add(dt);
 					}
 					if( (dt.ToString().Contains("DATE") 
@@ -2001,6 +2001,8 @@ CompareFields
 						case DataType.DT_DBDATE:
 						case DataType.DT_DBTIME:
 						case DataType.DT_DBTIMESTAMP:
+						case DataType.DT_DBTIME2:
+						case DataType.DT_DBTIMESTAMP2:
 							DateTime dtLeft;
 							DateTime dtRight;
 							if( fieldOneType == typeof(DateTime) ) {

@@ -334,7 +334,7 @@ namespace DalnoLin.SSIS
                             }
                             // We didn't find the precise range as we were anticipating, but
                             // return an empty dataset rather than blow up when enumerating.
-                            end = Math.Max(end, start);
+                            end = Math.Max(end, start - 1);
                         }
                         catch (Exception e)
                         {
