@@ -20,7 +20,7 @@ namespace Microsoft.SqlServer.Management.UI.Grid
         public long RowIndex { get; private set; }
     }
 
-    /// <summary>A list of rows of text, one column each, drawn one under the other.</summary>
+    /// <summary>A list of rows of text, one column each, under a header row that shows the parent's caption.</summary>
     public class GridControl : Control
     {
         public const int RowHeight = 18;
@@ -35,8 +35,8 @@ namespace Microsoft.SqlServer.Management.UI.Grid
 
         public HitTestInfo HitTest(int x, int y)
         {
-            int row = y / RowHeight;
-            return new HitTestInfo(x >= 0 && x < Width && y >= 0 && row < _rows.Count ? row : -1);
+            int row = y / RowHeight - 1;
+            return new HitTestInfo(x >= 0 && x < Width && y >= RowHeight && row < _rows.Count ? row : -1);
         }
 
         public string GetCellString(int rowIndex, int columnIndex)
@@ -46,8 +46,10 @@ namespace Microsoft.SqlServer.Management.UI.Grid
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            e.Graphics.FillRectangle(SystemBrushes.Control, 0, 0, Width, RowHeight);
+            e.Graphics.DrawString(Parent == null ? "" : Parent.Text, Font, SystemBrushes.ControlText, 2, 2);
             for (int i = 0; i < _rows.Count; i++)
-                e.Graphics.DrawString(_rows[i], Font, SystemBrushes.WindowText, 2, i * RowHeight + 2);
+                e.Graphics.DrawString(_rows[i], Font, SystemBrushes.WindowText, 2, (i + 1) * RowHeight + 2);
             base.OnPaint(e);
         }
     }
@@ -94,38 +96,42 @@ namespace Microsoft.DataTransformationServices.Design
 
     public delegate void DeleteConnectorsEventHandler(object sender, DeleteConnectorsEventArgs args);
 
-    /// <summary>A captioned grid of column names.</summary>
+    /// <summary>A captioned grid of column names; what is dragged over or dropped on the grid reaches it too.</summary>
     public class MovableSizableGrid : Control
     {
         public enum GridLayoutCase { SourceColumns, DestinationColumns }
 
-        private readonly Label _caption = new Label();
         private readonly GridControl _grid = new GridControl();
 
         public MovableSizableGrid()
         {
-            _caption.Dock = DockStyle.Top;
-            _caption.Height = GridControl.RowHeight;
             _grid.Dock = DockStyle.Fill;
+            _grid.DragOver += (sender, e) => OnDragOver(e);
+            _grid.DragDrop += (sender, e) => OnDragDrop(e);
             Controls.Add(_grid);
-            Controls.Add(_caption);
         }
 
         public GridControl GridControl { get { return _grid; } }
         public GridLayoutCase GridLayout { get; set; }
         public int ColumnNameIndex { get { return 0; } }
 
+        public new bool AllowDrop
+        {
+            get { return base.AllowDrop; }
+            set { base.AllowDrop = _grid.AllowDrop = value; }
+        }
+
         protected override void OnTextChanged(EventArgs e)
         {
-            _caption.Text = Text;
+            _grid.Invalidate();
             base.OnTextChanged(e);
         }
 
         /// <summary>The point, in the surface's coordinates, where a connection meets this row.</summary>
         internal Point RowAnchor(string columnName, bool rightEdge)
         {
-            int row = _grid.Rows.IndexOf(columnName);
-            return new Point(rightEdge ? Right : Left, Top + _grid.Top + row * GridControl.RowHeight + GridControl.RowHeight / 2);
+            int row = _grid.Rows.IndexOf(columnName) + 1;
+            return new Point(rightEdge ? Right : Left, Top + row * GridControl.RowHeight + GridControl.RowHeight / 2);
         }
     }
 

@@ -541,7 +541,7 @@ namespace DalnoLin.SSIS
                         foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                         {
                             if (connection.SourceConnectorControl == this._controlMappingSurface.FirstMovableGridControl &&
-                                (string)connection.SourceConnectorObject == firstColumnName)
+                                (string)connection.SourceConnectorObject == secondColumnName)
                             {
                                 this.RaiseBeforeMappingDeletedEvent(ref deleteEVent);
                                 if (!deleteEVent.Cancelled)
@@ -557,8 +557,8 @@ namespace DalnoLin.SSIS
                         {
                             foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                             {
-                                if (connection.DestinationConnectorControl == this._controlMappingSurface.FirstMovableGridControl &&
-                                    (string)connection.DestinationConnectorObject == secondColumnName)
+                                if (connection.DestinationConnectorControl == this._controlMappingSurface.SecondMovableGridControl &&
+                                    (string)connection.DestinationConnectorObject == firstColumnName)
                                 {
                                     this.RaiseBeforeMappingDeletedEvent(ref deleteEVent);
                                     if (!deleteEVent.Cancelled)
