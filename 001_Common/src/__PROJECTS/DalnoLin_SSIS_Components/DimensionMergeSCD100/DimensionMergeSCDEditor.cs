@@ -2,14 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.SqlServer.Dts.Design;
 using Microsoft.SqlServer.Dts.Runtime;
-using Microsoft.SqlServer.Dts.Runtime.Design;
 using Microsoft.SqlServer.Dts.Runtime.Wrapper;
 using Microsoft.SqlServer.Dts.Pipeline;
 using Microsoft.SqlServer.Dts.Pipeline.Design;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
-using SSISComponentUtilities100;
 
 namespace DalnoLin.SSIS
 {
@@ -403,11 +400,11 @@ namespace DalnoLin.SSIS
                 txtCurrentMemberTrue.Visible = true;
                 lblCurrentMemberFalse.Visible = true;
                 txtCurrentMemberFalse.Visible = true;
-                lblSCD2CurrentMemberIndicator.Text = "Current Member column is a " + tmpCurrentMemberCol.DataType + " - '" + txtCurrentMemberTrue.Text + "' indicates the current member";
                 txtCurrentMemberTrue.TextChanged -= tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberFalse.TextChanged -= tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberTrue.Text = _configurationBeingEdited.SCD2CurrentMemberTrueValueForStrings;
                 txtCurrentMemberFalse.Text = _configurationBeingEdited.SCD2CurrentMemberFalseValueForStrings;
+                lblSCD2CurrentMemberIndicator.Text = "Current Member column is a " + tmpCurrentMemberCol.DataType + " - '" + txtCurrentMemberTrue.Text + "' indicates the current member";
                 txtCurrentMemberTrue.TextChanged += tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberFalse.TextChanged += tpgSCD2DateHandling_ControlValueChanged;
             }
@@ -417,11 +414,11 @@ namespace DalnoLin.SSIS
                 txtCurrentMemberTrue.Visible = true;
                 lblCurrentMemberFalse.Visible = true;
                 txtCurrentMemberFalse.Visible = true;
-                lblSCD2CurrentMemberIndicator.Text = "Current Member column is a " + tmpCurrentMemberCol.DataType + " - " + txtCurrentMemberTrue.Text + " indicates the current member";
                 txtCurrentMemberTrue.TextChanged -= tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberFalse.TextChanged -= tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberTrue.Text = _configurationBeingEdited.SCD2CurrentMemberTrueValueForIntegers.ToString();
                 txtCurrentMemberFalse.Text = _configurationBeingEdited.SCD2CurrentMemberFalseValueForIntegers.ToString();
+                lblSCD2CurrentMemberIndicator.Text = "Current Member column is a " + tmpCurrentMemberCol.DataType + " - " + txtCurrentMemberTrue.Text + " indicates the current member";
                 txtCurrentMemberTrue.TextChanged += tpgSCD2DateHandling_ControlValueChanged;
                 txtCurrentMemberFalse.TextChanged += tpgSCD2DateHandling_ControlValueChanged;
             }
@@ -473,9 +470,9 @@ namespace DalnoLin.SSIS
                 txtInferredValueTrue.Visible = true;
                 lblInferredMemberFalse.Visible = true;
                 txtInferredValueFalse.Visible = true;
-                lblInferredMemberBehaviour.Text = "Inferred Member column is a " + tmpInferredMemberCol.DataType + " - '" + txtInferredValueTrue.Text + "' indicates the inferred member";
                 txtInferredValueTrue.Text = _configurationBeingEdited.InferredMemberTrueValueForStrings;
                 txtInferredValueFalse.Text = _configurationBeingEdited.InferredMemberFalseValueForStrings;
+                lblInferredMemberBehaviour.Text = "Inferred Member column is a " + tmpInferredMemberCol.DataType + " - '" + txtInferredValueTrue.Text + "' indicates the inferred member";
             }
             else if (SSISUtility.DataTypeList.IntegralValued.Contains(tmpInferredMemberCol.DataType))
             {
@@ -483,9 +480,9 @@ namespace DalnoLin.SSIS
                 txtInferredValueTrue.Visible = true;
                 lblInferredMemberFalse.Visible = true;
                 txtInferredValueFalse.Visible = true;
-                lblInferredMemberBehaviour.Text = "Inferred Member column is a " + tmpInferredMemberCol.DataType + " - " + txtInferredValueTrue.Text + " indicates the inferred member";
                 txtInferredValueTrue.Text = _configurationBeingEdited.InferredMemberTrueValueForIntegers.ToString();
                 txtInferredValueFalse.Text = _configurationBeingEdited.InferredMemberFalseValueForIntegers.ToString();
+                lblInferredMemberBehaviour.Text = "Inferred Member column is a " + tmpInferredMemberCol.DataType + " - " + txtInferredValueTrue.Text + " indicates the inferred member";
             }
             else
             {
