@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.SqlServer.Dts.Pipeline;
+using Microsoft.SqlServer.Dts.Pipeline.Design;
 using Microsoft.SqlServer.Dts.Pipeline.Wrapper;
 using Microsoft.SqlServer.Dts.Runtime;
 
@@ -22,7 +24,9 @@ namespace DalnoLin.SSIS.Tests
         /// <summary>Edits the component: the action runs on the open editor, which then closes with OK or Cancel.</summary>
         public static bool Edit(IDTSComponentMetaData100 md, Action<Form> act, bool ok)
         {
-            DimensionMergeSCDUI ui = new DimensionMergeSCDUI();
+            // The designer finds the UI class through the component's attribute
+            string uiTypeName = ((DtsPipelineComponentAttribute)Attribute.GetCustomAttribute(typeof(DimensionMergeSCD), typeof(DtsPipelineComponentAttribute))).UITypeName;
+            IDtsComponentUI ui = (IDtsComponentUI)Activator.CreateInstance(Type.GetType(uiTypeName, true));
             ui.Initialize(md, null);
             Exception failure = null;
             EventHandler onIdle = null;

@@ -185,7 +185,6 @@ namespace DalnoLin.SSIS
             RefreshTab_OutputColumnSelection();
 
             cboOutputType.SelectedIndexChanged += cboOutputType_SelectedIndexChanged;
-            HookChanges(tpgOutputColumnSelection_ControlValueChanged, chkSuppressOutputNotAttachedWarning, chkRouteRowsToAnotherOutput);
         }
 
         private void LoadTab_Auditing(List<string> variableNames)
@@ -304,6 +303,8 @@ namespace DalnoLin.SSIS
 
         private void RefreshTab_OutputColumnSelection()
         {
+            chkSuppressOutputNotAttachedWarning.CheckedChanged -= tpgOutputColumnSelection_ControlValueChanged;
+            chkRouteRowsToAnotherOutput.CheckedChanged -= tpgOutputColumnSelection_ControlValueChanged;
             chkSuppressOutputNotAttachedWarning.Checked = _configurationBeingEdited.GetOutputColumnDefinitionList(_outputTypeShown).UserIsAwareOutputIsntAttached;
             chkRouteRowsToAnotherOutput.Visible = false;
             if (_outputTypeShown == DimensionMergeSCDConfiguration.Output_Type.Deleted)
@@ -318,6 +319,8 @@ namespace DalnoLin.SSIS
                 chkRouteRowsToAnotherOutput.Text = "Send new SCD2 rows to the New output";
                 chkRouteRowsToAnotherOutput.Checked = _configurationBeingEdited.ObsoleteRouteSCD2NewRowsToNew;
             }
+            chkSuppressOutputNotAttachedWarning.CheckedChanged += tpgOutputColumnSelection_ControlValueChanged;
+            chkRouteRowsToAnotherOutput.CheckedChanged += tpgOutputColumnSelection_ControlValueChanged;
         }
 
         private void RefreshTab_Auditing()
