@@ -99,7 +99,7 @@ namespace Microsoft.DataTransformationServices.Design
     /// <summary>A captioned grid of column names; what is dragged over or dropped on the grid reaches it too.</summary>
     public class MovableSizableGrid : Control
     {
-        public enum GridLayoutCase { SourceColumns, DestinationColumns }
+        public enum GridLayoutCase { SourceColumns }
 
         private readonly GridControl _grid = new GridControl();
 

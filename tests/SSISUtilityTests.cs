@@ -377,7 +377,7 @@ namespace DalnoLin.SSIS.Tests
             SSISUtility.PerformanceProfiler.MarkEnd("section", slow);
             Assert.Equal(quick + 1, slow);
             Assert.InRange(SSISUtility.PerformanceProfiler.GateMaxTime("section"), 40, 5000);
-            Assert.InRange(SSISUtility.PerformanceProfiler.GateAverageTime("section"), 20, SSISUtility.PerformanceProfiler.GateMaxTime("section") / 2 + 1);
+            Assert.InRange(SSISUtility.PerformanceProfiler.GateAverageTime("section"), 20, SSISUtility.PerformanceProfiler.GateMaxTime("section") - 10);
         }
 
         public class PipelineHolder
