@@ -204,6 +204,7 @@ namespace DalnoLin.SSIS
             cboCounterOutput_InvalidInput = counterCombos[8];
             dgvAuditing = NewGrid(page, DockStyle.Bottom);
             dgvAuditing.Height = 180;
+            dgvAuditing.DefaultCellStyle.DataSourceNullValue = null;
             dgvAuditing.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Value when unspecified", Width = 250 });
 
             // Logging
