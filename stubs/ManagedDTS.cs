@@ -57,12 +57,10 @@ namespace Microsoft.SqlServer.Dts.Runtime
         {
             get
             {
-                if (index is int)
-                    return _variables[(int)index];
-                foreach (Variable v in _variables)
-                    if (v.Name == (string)index || v.QualifiedName == (string)index)
-                        return v;
-                throw new ArgumentOutOfRangeException("index", "Variable '" + index + "' was not found.");
+                Variable found = index is int ? _variables[(int)index] : Find((string)index);
+                if (found == null)
+                    throw new ArgumentOutOfRangeException("index", "Variable '" + index + "' was not found.");
+                return found;
             }
         }
 
@@ -77,10 +75,13 @@ namespace Microsoft.SqlServer.Dts.Runtime
 
         public bool Contains(object index)
         {
-            foreach (Variable v in _variables)
-                if (v.Name == (string)index || v.QualifiedName == (string)index)
-                    return true;
-            return false;
+            return Find((string)index) != null;
+        }
+
+        /// <summary>The variable of this name or qualified name, or null.</summary>
+        private Variable Find(string name)
+        {
+            return _variables.Find(v => v.Name == name || v.QualifiedName == name);
         }
 
         public IEnumerator GetEnumerator()
