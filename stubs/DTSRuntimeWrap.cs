@@ -46,11 +46,12 @@ namespace Microsoft.SqlServer.Dts.Runtime.Wrapper
         void LockOneForWrite(string variable, ref IDTSVariables100 variables);
     }
 
-    /// <summary>The variables that a dispenser locked.</summary>
+    /// <summary>The variables that a dispenser locked, until Unlock releases them.</summary>
     public interface IDTSVariables100
     {
         int Count { get; }
         IDTSVariable100 this[object index] { get; }
+        void Unlock();
     }
 
     /// <summary>One locked variable; DataType is its COM VARTYPE.</summary>

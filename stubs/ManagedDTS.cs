@@ -47,7 +47,7 @@ namespace Microsoft.SqlServer.Dts.Runtime
         int IDTSVariable100.DataType { get { return DtsConvert.VarTypeFromTypeCode(DataType); } }
     }
 
-    public class Variables : IEnumerable, IDTSVariables100
+    public class Variables : IEnumerable
     {
         private readonly List<Variable> _variables = new List<Variable>();
 
@@ -63,8 +63,6 @@ namespace Microsoft.SqlServer.Dts.Runtime
                 return found;
             }
         }
-
-        IDTSVariable100 IDTSVariables100.this[object index] { get { return this[index]; } }
 
         public Variable Add(string name, bool readOnly, string nameSpace, object value)
         {
@@ -90,10 +88,14 @@ namespace Microsoft.SqlServer.Dts.Runtime
         }
     }
 
-    /// <summary>Dispenses the variables of a package, as the host does for a running component.</summary>
+    /// <summary>
+    /// Dispenses the variables of a package, as the host does for a running component: a variable is locked by
+    /// many readers or by one writer, and a lock that is taken while another holds it fails.
+    /// </summary>
     public class VariableDispenser : IDTSVariableDispenser100
     {
         private readonly Variables _variables;
+        private readonly Dictionary<Variable, int> _locks = new Dictionary<Variable, int>(); // readers, or -1 for a writer
 
         public VariableDispenser(Variables variables)
         {
@@ -107,20 +109,40 @@ namespace Microsoft.SqlServer.Dts.Runtime
 
         public void LockOneForRead(string variable, ref IDTSVariables100 variables)
         {
-            variables = new LockedVariables(_variables[variable]);
+            variables = Lock(_variables[variable], false);
         }
 
         public void LockOneForWrite(string variable, ref IDTSVariables100 variables)
         {
-            variables = new LockedVariables(_variables[variable]);
+            variables = Lock(_variables[variable], true);
+        }
+
+        private LockedVariables Lock(Variable variable, bool forWrite)
+        {
+            int locks;
+            _locks.TryGetValue(variable, out locks);
+            if (locks < 0 || (forWrite && locks > 0))
+                throw new InvalidOperationException("Variable '" + variable.QualifiedName + "' is already locked.");
+            _locks[variable] = forWrite ? -1 : locks + 1;
+            return new LockedVariables(this, variable);
         }
 
         private class LockedVariables : IDTSVariables100
         {
             private readonly Variable _variable;
-            public LockedVariables(Variable variable) { _variable = variable; }
+            private VariableDispenser _dispenser;
+            public LockedVariables(VariableDispenser dispenser, Variable variable) { _dispenser = dispenser; _variable = variable; }
             public int Count { get { return 1; } }
             public IDTSVariable100 this[object index] { get { return _variable; } }
+
+            public void Unlock()
+            {
+                if (_dispenser == null)
+                    throw new InvalidOperationException("The variables are already unlocked.");
+                int locks = _dispenser._locks[_variable];
+                _dispenser._locks[_variable] = locks < 0 ? 0 : locks - 1;
+                _dispenser = null;
+            }
         }
     }
 

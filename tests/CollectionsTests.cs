@@ -85,6 +85,11 @@ namespace DalnoLin.SSIS.Tests
             Assert.Equal(new[] { "two", "six" }, list.GetKeys(2, 6));
             Assert.Equal(4, list.Count);
             Assert.Equal(new[] { 1, 2, 6, 9 }, SortedValues(list));
+            Assert.Equal(6, list.Remove("six"));
+            list.Add("six", 10, 10);
+            Assert.Equal(10, list.Remove("six"));
+            list.Add("six", 11, 11);
+            Assert.Equal(new[] { "nine", "six" }, list.GetKeys(9, 11));
             list.Clear();
             Assert.Empty(list.GetKeys(0, 100));
         }

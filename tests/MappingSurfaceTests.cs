@@ -118,6 +118,13 @@ namespace DalnoLin.SSIS.Tests
             _wrapper.RemoveAllMappings();
             Assert.Empty(Mappings());
             Assert.Equal(new[] { "before delete Key-SrcKey", "deleted Key-SrcKey" }, _events);
+
+            int keepKey = 1;
+            _wrapper.BeforeMappingDeleted += (object sender, ref BeforeMappingEventArgs e) => e.Cancel = e.Cancelled || (e.SourceColumn.Name == "Key" && keepKey-- > 0);
+            _wrapper.AddMapping("Key", "SrcKey");
+            _wrapper.AddMapping("City", "Town");
+            _wrapper.RemoveAllMappings();
+            Assert.Equal(new[] { "Key-SrcKey" }, Mappings());
         }
 
         [Fact]

@@ -144,6 +144,7 @@ namespace DalnoLin.SSIS.Tests
             Assert.Equal(new[] { "a=uno", "changed=changed" }, keys);
 
             Assert.Empty(SSISUtility.StringHashtable.Deserialize(""));
+            Assert.Empty(SSISUtility.StringHashtable.Deserialize(new SSISUtility.StringHashtable().Serialize()));
             Assert.Throws<ArgumentException>(() => table.Add("bad|key", "v"));
             Assert.Throws<ArgumentException>(() => table["k"] = "bad~");
             Assert.Throws<ArgumentException>(() => SSISUtility.StringHashtable.Deserialize("a|b|c"));
@@ -216,9 +217,14 @@ namespace DalnoLin.SSIS.Tests
             Assert.True(SSISUtility.DataTypeComparer.CompareFields(DataType.DT_WSTR, "Abc", "abd", false, false, culture) < 0);
             Assert.True(SSISUtility.DataTypeComparer.CompareFields(DataType.DT_BYTES, new byte[] { 1, 2 }, new byte[] { 1 }, false, false, culture) > 0);
             Assert.True(SSISUtility.DataTypeComparer.CompareFields(DataType.DT_NUMERIC, 1.5m, 1.25m, false, false, culture) > 0);
+            Assert.True(SSISUtility.DataTypeComparer.CompareFields(DataType.DT_I1, (sbyte)-1, (sbyte)1, false, false, culture) < 0);
+            Assert.True(Utility.CompareFields(DataType.DT_I1, (sbyte)-1, (sbyte)1, false, false, culture) < 0);
             DateTime early = new DateTime(2020, 1, 1), late = new DateTime(2021, 1, 1);
             foreach (DataType dateType in new[] { DataType.DT_DBTIMESTAMP, DataType.DT_DBTIME2, DataType.DT_DBTIMESTAMP2 })
+            {
                 Assert.True(SSISUtility.DataTypeComparer.CompareFields(dateType, early, late, false, false, culture) < 0);
+                Assert.True(Utility.CompareFields(dateType, early, late, false, false, culture) < 0);
+            }
             Assert.True(SSISUtility.DataTypeComparer.CompareFields(DataType.DT_I4, null, 1, false, false, culture) < 0);
             Assert.Equal(0, SSISUtility.DataTypeComparer.CompareFields(DataType.DT_I4, null, null, false, false, culture));
             Assert.Throws<ArgumentException>(() => SSISUtility.DataTypeComparer.CompareFields(DataType.DT_EMPTY, 1, 1, false, false, culture));
@@ -295,6 +301,12 @@ namespace DalnoLin.SSIS.Tests
             SSISUtility.Variables.WriteVariable(dispenser, "User::Count", 4, ref error, ref message);
             Assert.False(error);
             Assert.Equal(4, package.Variables["User::Count"].Value);
+            SSISUtility.Variables.WriteVariable(dispenser, "User::Name", "Customer", ref error, ref message);
+            Assert.Equal("Customer", SSISUtility.Variables.ReadVariableAsString(dispenser, "User::Name", ref error, ref message));
+            Utility.Variables.WriteVariable(dispenser, "User::Name", "Client", ref error, ref message);
+            Assert.Equal("Client", Utility.Variables.ReadVariableAsString(dispenser, "User::Name", ref error, ref message));
+            Utility.Variables.WriteVariable(dispenser, "User::Name", "Customer", ref error, ref message);
+            Assert.False(error);
             SSISUtility.Variables.WriteVariable(dispenser, "User::Missing", 4, ref error, ref message);
             Assert.True(error);
             Assert.Equal("Variable 'User::Missing' does not exist.", message);

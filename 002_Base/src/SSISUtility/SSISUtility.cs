@@ -1030,6 +1030,9 @@ StringHashtable
 			}
 
 			public string Serialize() {
+				if( _keys.Count == 0 ) {
+					return "";	//  so that Deserialize gives an empty table back
+				}
 				string[] keys = new string[_keys.Count];
 				string[] values = new string[_values.Count];
 
@@ -1838,6 +1841,7 @@ CompareFields
 
 					switch(type) {
 						case DataType.DT_I1:
+							return Convert.ToSByte(fieldOne).CompareTo(Convert.ToSByte(fieldTwo));
 						case DataType.DT_UI1:
 							byte byLeft;
 							byte byRight;
@@ -2470,6 +2474,9 @@ Variables
 							}
 						}
 					} //  1. variable locked
+					if( variable != null ) {
+						variable.Unlock();
+					}
 				} // variable exists
 				return value;
 			}
@@ -2493,6 +2500,9 @@ Variables
 							variable[0].Value = variableValue;
 						}
 					}   //  1. lock successful
+					if( variable != null ) {
+						variable.Unlock();
+					}
 				} else {
 					writeErrorOccurred = true;
 					writeErrorMessage = "Variable '"+variableName+"' does not exist.";

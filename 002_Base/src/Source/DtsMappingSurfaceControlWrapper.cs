@@ -266,15 +266,20 @@ namespace DalnoLin.SSIS
         /// </summary>
         public void RemoveAllMappings()
         {
-            while (this._controlMappingSurface.Connections.Count > 0)
+            int index = 0;
+            while (this._controlMappingSurface.Connections.Count > index)
             {
                 BeforeMappingEventArgs e = new BeforeMappingEventArgs(
-                    this._firstTableColumns[(string)this._controlMappingSurface.Connections[0].SourceConnectorObject],
-                    this._secondTableColumns[(string)this._controlMappingSurface.Connections[0].DestinationConnectorObject]);
+                    this._firstTableColumns[(string)this._controlMappingSurface.Connections[index].SourceConnectorObject],
+                    this._secondTableColumns[(string)this._controlMappingSurface.Connections[index].DestinationConnectorObject]);
                 this.RaiseBeforeMappingDeletedEvent(ref e);
                 if (!e.Cancelled)
                 {
-                    this._controlMappingSurface.Connections.RemoveAt(0);
+                    this._controlMappingSurface.Connections.RemoveAt(index);
+                }
+                else
+                {
+                    index++;
                 }
             }
         }

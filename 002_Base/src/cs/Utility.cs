@@ -447,6 +447,8 @@ namespace DalnoLin.SSIS
 					case DataType.DT_DBDATE:
 					case DataType.DT_DBTIME:
 					case DataType.DT_DBTIMESTAMP:
+					case DataType.DT_DBTIME2:
+					case DataType.DT_DBTIMESTAMP2:
 						{
 							DateTime valueOne = fieldOne is DateTime ? (DateTime)fieldOne : Convert.ToDateTime(fieldOne);
 							DateTime valueTwo = fieldTwo is DateTime ? (DateTime)fieldTwo : Convert.ToDateTime(fieldTwo);
@@ -462,6 +464,8 @@ namespace DalnoLin.SSIS
 						}
 
 					case DataType.DT_I1:
+						return Convert.ToSByte(fieldOne).CompareTo(Convert.ToSByte(fieldTwo));
+
 					case DataType.DT_UI1:
 						{
 							byte valueOne = fieldOne is byte ? (byte)fieldOne : Convert.ToByte(fieldOne);
@@ -1597,6 +1601,11 @@ namespace DalnoLin.SSIS
 							}
 						}
 					}
+
+					if (vars != null)
+					{
+						vars.Unlock();
+					}
 				}
 
 				return returnValue;
@@ -1628,6 +1637,11 @@ namespace DalnoLin.SSIS
 							writeErrorOccurred = true;
 							writeErrorMessage = "Multiple variables matched '" + variableName + "' - unable to write.";
 						}
+					}
+
+					if (vars != null)
+					{
+						vars.Unlock();
 					}
 				}
 				else

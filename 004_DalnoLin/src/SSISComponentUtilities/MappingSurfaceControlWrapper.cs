@@ -177,13 +177,18 @@ namespace DalnoLin.SSIS
 
         public void RemoveAllMappings()
         {
-            while (_controlMappingSurface.Connections.Count > 0)
+            int index = 0;
+            while (_controlMappingSurface.Connections.Count > index)
             {
-                BeforeMappingEventArgs args = new BeforeMappingEventArgs(_firstTableColumns[(String)_controlMappingSurface.Connections[0].SourceConnectorObject], _secondTableColumns[(String)_controlMappingSurface.Connections[0].DestinationConnectorObject]);
+                BeforeMappingEventArgs args = new BeforeMappingEventArgs(_firstTableColumns[(String)_controlMappingSurface.Connections[index].SourceConnectorObject], _secondTableColumns[(String)_controlMappingSurface.Connections[index].DestinationConnectorObject]);
                 RaiseBeforeMappingDeletedEvent(ref args);
                 if (!args.Cancelled)
                 {
-                    _controlMappingSurface.Connections.RemoveAt(0);
+                    _controlMappingSurface.Connections.RemoveAt(index);
+                }
+                else
+                {
+                    index++;
                 }
             }
         }
@@ -364,7 +369,7 @@ namespace DalnoLin.SSIS
                         {
                             if (conn.SourceConnectorControl == _controlMappingSurface.FirstMovableGridControl)
                             {
-                                if ((String)conn.SourceConnectorObject == thisValue)
+                                if ((String)conn.SourceConnectorObject == otherValue)
                                 {
                                     RaiseBeforeMappingDeletedEvent(ref args);
                                     if (args.Cancelled)
@@ -380,9 +385,9 @@ namespace DalnoLin.SSIS
                         {
                             foreach (DtsSurfaceConnection conn in _controlMappingSurface.Connections)
                             {
-                                if (conn.DestinationConnectorControl == _controlMappingSurface.FirstMovableGridControl)
+                                if (conn.DestinationConnectorControl == _controlMappingSurface.SecondMovableGridControl)
                                 {
-                                    if ((String)conn.DestinationConnectorObject == otherValue)
+                                    if ((String)conn.DestinationConnectorObject == thisValue)
                                     {
                                         RaiseBeforeMappingDeletedEvent(ref args);
                                         if (args.Cancelled)

@@ -312,16 +312,21 @@ namespace DalnoLin.SSIS
         /// </summary>
         public void RemoveAllMappings()
         {
-            while (_controlMappingSurface.Connections.Count > 0)
+            int index = 0;
+            while (_controlMappingSurface.Connections.Count > index)
             {
                 BeforeMappingEventArgs eventArgs = new BeforeMappingEventArgs(
-                    _firstTableColumns[(string)_controlMappingSurface.Connections[0].SourceConnectorObject],
-                    _secondTableColumns[(string)_controlMappingSurface.Connections[0].DestinationConnectorObject]
+                    _firstTableColumns[(string)_controlMappingSurface.Connections[index].SourceConnectorObject],
+                    _secondTableColumns[(string)_controlMappingSurface.Connections[index].DestinationConnectorObject]
                     );
                 RaiseBeforeMappingDeletedEvent(ref eventArgs);
                 if (!eventArgs.Cancelled)
                 {
-                    _controlMappingSurface.Connections.RemoveAt(0);
+                    _controlMappingSurface.Connections.RemoveAt(index);
+                }
+                else
+                {
+                    index++;
                 }
             }
         } // end of RemoveAllMappings
@@ -341,7 +346,7 @@ namespace DalnoLin.SSIS
                     _firstTableColumns[firstTableColumnName],
                     _secondTableColumns[secondTableColumnName]
                     );
-            RaiseBeforeMappingDeletedEvent(ref eventArgs);
+            RaiseBeforeMappingCreatedEvent(ref eventArgs);
             if (!eventArgs.Cancelled)
             {
                 _controlMappingSurface.AddConnector(firstTableColumnName, 
@@ -664,7 +669,7 @@ namespace DalnoLin.SSIS
                         foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                         {
                             if ((object)connection.SourceConnectorControl == this._controlMappingSurface.FirstMovableGridControl
-                            &&  (string)connection.SourceConnectorObject == firstColumnName)
+                            &&  (string)connection.SourceConnectorObject == secondColumnName)
                             {
                                 RaiseBeforeMappingDeletedEvent(ref eventArgs);
                                 if (eventArgs.Cancelled)
@@ -681,8 +686,8 @@ namespace DalnoLin.SSIS
                         {
                             foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                             {
-                                if ((object)connection.DestinationConnectorControl == this._controlMappingSurface.FirstMovableGridControl
-                                &&  (string)connection.DestinationConnectorObject == secondColumnName)
+                                if ((object)connection.DestinationConnectorControl == this._controlMappingSurface.SecondMovableGridControl
+                                &&  (string)connection.DestinationConnectorObject == firstColumnName)
                                 {
                                     RaiseBeforeMappingDeletedEvent(ref eventArgs);
                                     if (eventArgs.Cancelled)

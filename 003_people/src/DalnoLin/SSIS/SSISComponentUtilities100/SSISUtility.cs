@@ -534,7 +534,7 @@ namespace DalnoLin.SSIS
 			public static DateTime Load(IDTSComponentMetaData100 componentMetaData, string propertyName, DateTime defaultValue, ref bool loadErrorOccurred)
 			{
 				try {
-					object loadedValue = Load(componentMetaData, propertyName, defaultValue.ToBinary(), ref loadErrorOccurred);
+					object loadedValue = Load(componentMetaData, propertyName, (object)defaultValue, ref loadErrorOccurred);
 
 					return (DateTime)loadedValue;
 				} catch {
@@ -862,6 +862,12 @@ namespace DalnoLin.SSIS
 			/// </summary>
 			public string Serialize()
 			{
+				// An empty table is an empty string, which Deserialize() expands to an empty table.
+				if (_keys.Count == 0)
+				{
+					return "";
+				}
+
 				// Create an array of strings to later concatenate.
 				string[] keyArray = new string[_keys.Count];
 				string[] valArray = new string[_values.Count];
@@ -1526,7 +1532,7 @@ namespace DalnoLin.SSIS
 				foreach (DataType dataType in Enum.GetValues(typeof(DataType)))
 				{
 					All.Add(dataType);
-					if (dataType.ToString().Contains("DT_I") ||
+					if ((dataType.ToString().Contains("DT_I") && dataType != DataType.DT_IMAGE) ||
 						dataType.ToString().Contains("DT_UI"))
 					{
 						IntegralValued.Add(dataType);
@@ -1990,6 +1996,10 @@ namespace DalnoLin.SSIS
 							break;
 						}
 						case DataType.DT_I1:
+						{
+							returnValue = Convert.ToSByte(fieldOne).CompareTo(Convert.ToSByte(fieldTwo));
+							break;
+						}
 						case DataType.DT_UI1:
 						{
 							byte fieldOneValue;
@@ -2399,6 +2409,9 @@ namespace DalnoLin.SSIS
 							}
 						}
 					}
+					if (vars != null) {
+						vars.Unlock();
+					}
 				}
 				return variableValue;
 			}
@@ -2428,6 +2441,10 @@ namespace DalnoLin.SSIS
 							writeErrorOccurred = true;
 							writeErrorMessage = "Multiple variables matched '" + variableName + "' - unable to write.";
 						}
+					}
+					if (vars != null)
+					{
+						vars.Unlock();
 					}
 				}
 				else

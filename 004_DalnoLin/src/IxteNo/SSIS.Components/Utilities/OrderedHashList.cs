@@ -133,6 +133,8 @@ namespace DalnoLin.SSIS
                     if (Debugger.IsAttached) Debugger.Break();
                     throw new InvalidOperationException("Arrival order (" + arrivalOrder.ToString() + ") already exists in the collection");
                 }
+                // A removed key that comes back must leave the ordered list before it is entered again.
+                if (_deletedKeysInArrivalOrder.ContainsKey(key)) PurgeDeletedKeysInArrivalOrder();
                 try
                 {
                     _entriesByKey.Add(entry.Key, entry);
