@@ -127,6 +127,12 @@ namespace Microsoft.SqlServer.Dts.Runtime
             return new LockedVariables(this, variable);
         }
 
+        private void Release(Variable variable)
+        {
+            int locks = _locks[variable];
+            _locks[variable] = locks < 0 ? 0 : locks - 1;
+        }
+
         private class LockedVariables : IDTSVariables100
         {
             private readonly Variable _variable;
@@ -139,8 +145,7 @@ namespace Microsoft.SqlServer.Dts.Runtime
             {
                 if (_dispenser == null)
                     throw new InvalidOperationException("The variables are already unlocked.");
-                int locks = _dispenser._locks[_variable];
-                _dispenser._locks[_variable] = locks < 0 ? 0 : locks - 1;
+                _dispenser.Release(_variable);
                 _dispenser = null;
             }
         }
