@@ -195,13 +195,13 @@ namespace DalnoLin.SSIS
 					if (nodeType == XmlNodeType.Element
                     	&& nestedReader.LocalName == this.GetType().Name)
 					{				   
-						_name = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Name", (string)null) as string;
-						_lineageID = (int)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "LineageID", -1);
+						_name = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Name", (string)null);
+						_lineageID = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "LineageID", -1);
 						_dataType = (Microsoft.SqlServer.Dts.Runtime.Wrapper.DataType)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "DataType", (int)DEFAULT_DATATYPE);
-						_length = (int)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Length", DEFAULT_FIELDLENGTH);
-						_precision = (int)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Precision", DEFAULT_PRECISION);
-						_scale = (int)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Scale", DEFAULT_SCALE);
-						_codePage = (int)SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "CodePage", DEFAULT_CODEPAGE);
+						_length = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Length", DEFAULT_FIELDLENGTH);
+						_precision = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Precision", DEFAULT_PRECISION);
+						_scale = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "Scale", DEFAULT_SCALE);
+						_codePage = SSISUtility.CustomProperty.DeserializeProperty(nestedReader, "CodePage", DEFAULT_CODEPAGE);
 					}
                 } // nestedReader.ReadState != ReadState.EndOfFile
 			}

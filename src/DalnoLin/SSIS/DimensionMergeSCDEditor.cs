@@ -74,10 +74,10 @@ namespace DalnoLin.SSIS
                 lstMap = _sourceMappingSurfaceControlWrapper.GetMappingList();
                 _configurationBeingEdited.InputColumnDefinitions.RemoveAllSourceSystemColumnMappings();
 
-                foreach (DtsMappingSurfaceControlWrapper.Mapping fltMap in lstMap)
+                foreach (DtsMappingSurfaceControlWrapper.Mapping mapping in lstMap)
                 {
-                    DimensionMergeSCDConfiguration.InputColumnDefinition fltMapped = _configurationBeingEdited.InputColumnDefinitions.GetItemByExistingDimension(fltMap.FirstColumnName);
-                    fltMapped.MapSourceSystemColumn(fltMap.SecondColumnInformation);
+                    DimensionMergeSCDConfiguration.InputColumnDefinition mappedCol = _configurationBeingEdited.InputColumnDefinitions.GetItemByExistingDimension(mapping.FirstColumnName);
+                    mappedCol.MapSourceSystemColumn(mapping.SecondColumnInformation);
                 }
             }
 
@@ -86,10 +86,10 @@ namespace DalnoLin.SSIS
                 lstMap = _specialMappingSurfaceControlWrapper.GetMappingList();
                 _configurationBeingEdited.InputColumnDefinitions.RemoveAllSpecialMembersColumnMappings();
 
-                foreach (DtsMappingSurfaceControlWrapper.Mapping fltMap in lstMap)
+                foreach (DtsMappingSurfaceControlWrapper.Mapping mapping in lstMap)
                 {
-                    DimensionMergeSCDConfiguration.InputColumnDefinition fltMapped = _configurationBeingEdited.InputColumnDefinitions.GetItemByExistingDimension(fltMap.FirstColumnName);
-                    fltMapped.MapSpecialMembersColumn(fltMap.SecondColumnInformation);
+                    DimensionMergeSCDConfiguration.InputColumnDefinition mappedCol = _configurationBeingEdited.InputColumnDefinitions.GetItemByExistingDimension(mapping.FirstColumnName);
+                    mappedCol.MapSpecialMembersColumn(mapping.SecondColumnInformation);
                 }
             }
 
@@ -254,7 +254,7 @@ namespace DalnoLin.SSIS
 
         private string ReadCounter(ComboBox cboCounter)
         {
-            if (cboCounter.Text == "<not used>")
+            if (cboCounter.Text == COUNTER_NOT_USED)
                 return null;
             else
                 return cboCounter.Text;
@@ -304,15 +304,12 @@ namespace DalnoLin.SSIS
 
         private void RefreshTab()
         {
-            KSCDTab eTabToSave = (KSCDTab)SSISUtility.EnumEx.Parse(typeof(KSCDTab), tabSCDConfig.SelectedTab.Text);
-            RefreshTab(eTabToSave);
+            RefreshTab((KSCDTab)SSISUtility.EnumEx.Parse(typeof(KSCDTab), tabSCDConfig.SelectedTab.Text));
         }
 
         private void RefreshTab(KSCDTab tabToRefresh)
         {
-            KSCDTab tabCurrentlyActive = tabToRefresh;
-
-            switch (tabCurrentlyActive)
+            switch (tabToRefresh)
             {
                 case KSCDTab.Existing_Dimension_Input_Column_Definitions:
                     RefreshTab_ExistingDimensionInputColumnDefinitions();

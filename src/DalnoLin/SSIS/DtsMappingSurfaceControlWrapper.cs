@@ -489,7 +489,7 @@ namespace DalnoLin.SSIS
                     {
                         this._dragStartedFrom = this._controlMappingSurface.FirstMovableGridControl;
                         string columnName = this._controlMappingSurface.FirstMovableGridControl.GridControl.GetCellString((int)rowHit.RowIndex, this._controlMappingSurface.FirstMovableGridControl.ColumnNameIndex);
-                        DragDropEffects ddOutcome = this._controlMappingSurface.FirstMovableGridControl.DoDragDrop(
+                        this._controlMappingSurface.FirstMovableGridControl.DoDragDrop(
                             columnName,
                             DragDropEffects.Link);
                     }
@@ -527,7 +527,6 @@ namespace DalnoLin.SSIS
         {
             if (e.Data.GetDataPresent(typeof(string)))
             {
-                object columnNameObject = e.Data.GetData(typeof(string));
                 if (e.Effect == DragDropEffects.Link)
                 {
                     Point coordinates = this._controlMappingSurface.FirstMovableGridControl.PointToClient(new Point(e.X, e.Y));
@@ -536,20 +535,20 @@ namespace DalnoLin.SSIS
                         coordinates.Y);
                     if (rowHit.RowIndex >= 0)
                     {
-                        string firstColumnName = (string)e.Data.GetData(typeof(string));
-                        string secondColumnName = this._controlMappingSurface.FirstMovableGridControl.GridControl.GetCellString(
+                        string secondColumnName = (string)e.Data.GetData(typeof(string));
+                        string firstColumnName = this._controlMappingSurface.FirstMovableGridControl.GridControl.GetCellString(
                             (int)rowHit.RowIndex,
                             this._controlMappingSurface.FirstMovableGridControl.ColumnNameIndex);
-                        BeforeMappingEventArgs deleteEVent = new BeforeMappingEventArgs(
-                            this._firstTableColumns[secondColumnName],
-                            this._secondTableColumns[firstColumnName]);
+                        BeforeMappingEventArgs deleteEvent = new BeforeMappingEventArgs(
+                            this._firstTableColumns[firstColumnName],
+                            this._secondTableColumns[secondColumnName]);
                         foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                         {
                             if (connection.SourceConnectorControl == this._controlMappingSurface.FirstMovableGridControl &&
-                                (string)connection.SourceConnectorObject == secondColumnName)
+                                (string)connection.SourceConnectorObject == firstColumnName)
                             {
-                                this.RaiseBeforeMappingDeletedEvent(ref deleteEVent);
-                                if (!deleteEVent.Cancelled)
+                                this.RaiseBeforeMappingDeletedEvent(ref deleteEvent);
+                                if (!deleteEvent.Cancelled)
                                 {
                                     this._controlMappingSurface.DeleteConnectors((string)connection.SourceConnectorObject);
                                 }
@@ -558,15 +557,15 @@ namespace DalnoLin.SSIS
                             }
                         }
 
-                        if (!deleteEVent.Cancelled)
+                        if (!deleteEvent.Cancelled)
                         {
                             foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                             {
                                 if (connection.DestinationConnectorControl == this._controlMappingSurface.SecondMovableGridControl &&
-                                    (string)connection.DestinationConnectorObject == firstColumnName)
+                                    (string)connection.DestinationConnectorObject == secondColumnName)
                                 {
-                                    this.RaiseBeforeMappingDeletedEvent(ref deleteEVent);
-                                    if (!deleteEVent.Cancelled)
+                                    this.RaiseBeforeMappingDeletedEvent(ref deleteEvent);
+                                    if (!deleteEvent.Cancelled)
                                     {
                                         this._controlMappingSurface.DeleteConnectors((string)connection.SourceConnectorObject);
                                     }
@@ -576,12 +575,12 @@ namespace DalnoLin.SSIS
                             }
                         }
 
-                        if (!deleteEVent.Cancelled)
+                        if (!deleteEvent.Cancelled)
                         {
-                            this.RaiseBeforeMappingCreatedEvent(ref deleteEVent);
-                            if (!deleteEVent.Cancelled)
+                            this.RaiseBeforeMappingCreatedEvent(ref deleteEvent);
+                            if (!deleteEvent.Cancelled)
                             {
-                                this._controlMappingSurface.AddConnector(secondColumnName, firstColumnName);
+                                this._controlMappingSurface.AddConnector(firstColumnName, secondColumnName);
                             }
                         }
                     }
@@ -643,7 +642,7 @@ namespace DalnoLin.SSIS
                     {
                         this._dragStartedFrom = this._controlMappingSurface.SecondMovableGridControl.GridControl;
                         string columnName = this._controlMappingSurface.SecondMovableGridControl.GridControl.GetCellString((int)rowHit.RowIndex, this._controlMappingSurface.SecondMovableGridControl.ColumnNameIndex);
-                        DragDropEffects ddOutcome = this._controlMappingSurface.SecondMovableGridControl.DoDragDrop(
+                        this._controlMappingSurface.SecondMovableGridControl.DoDragDrop(
                             columnName,
                             DragDropEffects.Link);
                     }
@@ -681,7 +680,6 @@ namespace DalnoLin.SSIS
         {
             if (e.Data.GetDataPresent(typeof(string)))
             {
-                object columnNameObject = e.Data.GetData(typeof(string));
                 if (e.Effect == DragDropEffects.Link)
                 {
                     Point coordinates = this._controlMappingSurface.SecondMovableGridControl.PointToClient(new Point(e.X, e.Y));
@@ -695,9 +693,6 @@ namespace DalnoLin.SSIS
                             (int)rowHit.RowIndex,
                             this._controlMappingSurface.SecondMovableGridControl.ColumnNameIndex);
                         BeforeMappingEventArgs deleteEvent = new BeforeMappingEventArgs(
-                            this._firstTableColumns[firstColumnName],
-                            this._secondTableColumns[secondColumnName]);
-                        AfterMappingEventArgs deleteAfterMappingEvent = new AfterMappingEventArgs(
                             this._firstTableColumns[firstColumnName],
                             this._secondTableColumns[secondColumnName]);
                         foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
@@ -878,8 +873,7 @@ namespace DalnoLin.SSIS
             /// <param name="secondColumn">The ColumnInformation of the column in the second table.</param>
             public void AddMapping(ColumnInformation firstColumn, ColumnInformation secondColumn)
             {
-                Mapping temp = new Mapping(firstColumn, secondColumn);
-                this.Add(temp);
+                this.Add(new Mapping(firstColumn, secondColumn));
             }
 
             /// <summary>

@@ -401,10 +401,7 @@ namespace DalnoLin.SSIS
                 if (closeEnough) return 0;
             }
             if (_keysInArrivalOrder.Count == 0) return -1;
-            int fromIndex = 0;
-            int toIndex = -1;
-            toIndex = IndexOfArrivalOrder_Helper(fromIndex, arrivalOrder, closeEnough, 0, _keysInArrivalOrder.Count - 1);
-            return toIndex;
+            return IndexOfArrivalOrder_Helper(0, arrivalOrder, closeEnough, 0, _keysInArrivalOrder.Count - 1);
         }
 
         private int IndexOfArrivalOrder_Helper(int depth, int arrivalOrder, bool closeEnough, int fromIndex, int toIndex)

@@ -57,7 +57,7 @@ namespace DalnoLin.SSIS {
 				} else {
 					convertThis = errMsg.Substring(pFrom + 2, 8);
 				}
-				//  Converting Hex to Int16.
+				//  Converting Hex to Int32.
 				Int32 errCode = System.Convert.ToInt32(convertThis, 16);
 				return md.GetErrorDescription(errCode);
 			} catch {
@@ -134,7 +134,7 @@ DTSCustomProperty100 manipulation code.
 						newProperty = componentMetaData.CustomPropertyCollection.New();
 
 						newProperty.Name = propertyName;
-						newProperty.Value = (object)defaultValue;
+						newProperty.Value = defaultValue;
 					} 
 					//  set expression type
 					if( allowExpressions == CPEx.AllowExpressions ) {
@@ -184,7 +184,7 @@ DTSCustomProperty100 manipulation code.
 						newProperty = componentMetaData.CustomPropertyCollection.New();
 
 						newProperty.Name = propertyName;
-						newProperty.Value = (object)defaultValue;
+						newProperty.Value = defaultValue;
 					} 
 					//  set expression type
 					if( allowExpressions == CPEx.AllowExpressions ) {
@@ -225,7 +225,7 @@ DTSCustomProperty100 manipulation code.
 						newProperty = componentMetaData.CustomPropertyCollection.New();
 
 						newProperty.Name = propertyName;
-						newProperty.Value = (object)defaultValue;
+						newProperty.Value = defaultValue;
 					} 
 					//  set expression type
 					if( allowExpressions == CPEx.AllowExpressions ) {
@@ -423,7 +423,7 @@ DTSCustomProperty100 manipulation code.
 						return defaultValue;
 					} 
 					//  return stored value
-					return (string)Convert.ToString(property.Value);
+					return Convert.ToString(property.Value);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -463,7 +463,7 @@ DTSCustomProperty100 manipulation code.
 						return defaultValue;
 					} 
 					//  return stored value
-					return (long)Convert.ToInt64(property.Value);
+					return Convert.ToInt64(property.Value);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -503,7 +503,7 @@ DTSCustomProperty100 manipulation code.
 						return defaultValue;
 					} 
 					//  return stored value
-					return (bool)Convert.ToBoolean(property.Value);
+					return Convert.ToBoolean(property.Value);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -528,10 +528,8 @@ DTSCustomProperty100 manipulation code.
 			public static int Load(IDTSComponentMetaData100 componentMetaData, 
 				string propertyName, int defaultValue, ref bool loadErrorOccurred) {
 				try {
-					object value;
-					value = CustomProperty.Load(componentMetaData, propertyName, 
-						Convert.ToInt64(defaultValue), ref loadErrorOccurred);
-					return Convert.ToInt32(value);
+					return Convert.ToInt32(CustomProperty.Load(componentMetaData, propertyName, 
+						Convert.ToInt64(defaultValue), ref loadErrorOccurred));
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -555,10 +553,8 @@ DTSCustomProperty100 manipulation code.
 			public static decimal Load( IDTSComponentMetaData100 componentMetaData, 
 				string propertyName, decimal defaultValue, ref bool loadErrorOccurred) {
 				try {
-					object value;
-					value = CustomProperty.Load(componentMetaData, propertyName, 
-						defaultValue.ToString(), ref loadErrorOccurred);
-					return Convert.ToDecimal(value);
+					return Convert.ToDecimal(CustomProperty.Load(componentMetaData, propertyName, 
+						defaultValue.ToString(), ref loadErrorOccurred));
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -596,7 +592,7 @@ DTSCustomProperty100 manipulation code.
 						= CustomProperty.Load(componentMetaData, propertyName, 
 						sbDefaultValue.ToString(), ref loadErrorOccurred);
 					StringReader strr = new StringReader(serializedValue);
-					return (object)xml.Deserialize(strr);
+					return xml.Deserialize(strr);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -698,7 +694,7 @@ DTSCustomProperty100 manipulation code.
 					if( serializedValue.Count == 0 ) {
 						return null;
 					} else {
-						return (DateTime?)DateTime.FromBinary((long)serializedValue[0]);
+						return DateTime.FromBinary(serializedValue[0]);
 					}
 				} catch {
 					if( Debugger.IsAttached ) {
@@ -712,10 +708,8 @@ DTSCustomProperty100 manipulation code.
 				IDTSComponentMetaData100 componentMetaData, 
 				string propertyName, ValueType defaultValue, ref bool loadErrorOccurred) {
 				try {
-					object value;
-					value = CustomProperty.Load(componentMetaData, propertyName, 
+					return CustomProperty.Load(componentMetaData, propertyName, 
 						Convert.ToInt32(defaultValue), ref loadErrorOccurred);
-					return (ValueType)value;
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -742,7 +736,7 @@ DTSCustomProperty100 manipulation code.
 						property = componentMetaData.CustomPropertyCollection.New();
 					} 
 					property.Name = propertyName;
-					property.Value = (object)value;
+					property.Value = value;
 					property.ContainsID = containsLineageIDs;
 				} catch {
 					if( Debugger.IsAttached ) {
@@ -769,7 +763,7 @@ DTSCustomProperty100 manipulation code.
 						property = componentMetaData.CustomPropertyCollection.New();
 					} 
 					property.Name = propertyName;
-					property.Value = (object)value;
+					property.Value = value;
 					property.ContainsID = containsLineageIDs;
 				} catch {
 					if( Debugger.IsAttached ) {
@@ -796,7 +790,7 @@ DTSCustomProperty100 manipulation code.
 						property = componentMetaData.CustomPropertyCollection.New();
 					} 
 					property.Name = propertyName;
-					property.Value = (object)value;
+					property.Value = value;
 					property.ContainsID = containsLineageIDs;
 				} catch {
 					if( Debugger.IsAttached ) {
@@ -1036,10 +1030,9 @@ StringHashtable
 				string[] keys = new string[_keys.Count];
 				string[] values = new string[_values.Count];
 
-				int j = 0;
 				for( int i = 0; i < _keys.Count; i++ ) {
 					keys[i] = _keys[i];
-					values[j] = _values[j++];
+					values[i] = _values[i];
 				}
 				return String.Join(RESERVED_INTRA, keys) + RESERVED_INTER 
 					+ String.Join(RESERVED_INTRA, values);
@@ -1246,7 +1239,7 @@ StringHashtable
 
 			object System.Collections.IList.this[int index] {
 				get {
-					return (object)(_values[index]);
+					return _values[index];
 				}
 				set {
 					if( value.GetType() != typeof(string)) {
@@ -1498,7 +1491,7 @@ DataTypeInformation
 				}
 
 				type = "Data type: "+type + 
-					" ["+((DataType)dataType).ToString()+"]";
+					" ["+dataType.ToString()+"]";
 				if( extra == null ) { 
 					return type; 
 				} else { 
@@ -1742,7 +1735,7 @@ DataTypeComparer
 				compareProblem = "";
 
 				//  DataType:	This one must match exactly.
-				cmp = ((Enum)dataType1).CompareTo(dataType2);
+				cmp = dataType1.CompareTo(dataType2);
 				if( cmp != 0 ) {		//	loose approximation of DataType comparison
 					if( strictness == CompareDataTypesStrictness.Loose ) {
 						//  Force ANSI/UNICODE to match
@@ -1758,8 +1751,8 @@ DataTypeComparer
 					}
 				}
 				if( cmp != 0 ) {		//  real comparison
-					compareProblem = "Type is "+((DataType)dataType1).ToString()
-						+" not "+((DataType)dataType2).ToString();
+					compareProblem = "Type is "+dataType1.ToString()
+						+" not "+dataType2.ToString();
 				}
 
 				//	 Length: pretty much impossible to always trust this.
@@ -2400,12 +2393,12 @@ EnumEx
 			}
 
 			public static string[] GetNames(Type enumType) {
-				string[] caller = Enum.GetNames(enumType);
-				string[] callee = new string[caller.Length];
-				for( int i = 0; i < caller.Length; i++ ) {
-					callee[i] = caller[i].Replace('_', ' ');
+				string[] names = Enum.GetNames(enumType);
+				string[] namesWithoutUnderscores = new string[names.Length];
+				for( int i = 0; i < names.Length; i++ ) {
+					namesWithoutUnderscores[i] = names[i].Replace('_', ' ');
 				}
-				return callee;
+				return namesWithoutUnderscores;
 			}
 
 			public static string GetName(object enumValue) {

@@ -242,7 +242,7 @@ namespace DalnoLin.SSIS
 		public static int GetNumberOfProcessorCores()
 		{
 			int affinity = Process.GetCurrentProcess().ProcessorAffinity.ToInt32();
-			int cores = (int)Math.Log((double)affinity, 2d) + 1;
+			int cores = (int)Math.Log(affinity, 2d) + 1;
 			return Math.Max(1, cores);
 		}
 
@@ -599,8 +599,6 @@ namespace DalnoLin.SSIS
         #region Nested Class Definitions
 
         #region CustomProperty Helpers
-
-		#region CustomProperty Helpers
 
 		public class CustomProperty
 		{
@@ -1552,7 +1550,6 @@ namespace DalnoLin.SSIS
 		}
 
 		#endregion
-		#endregion
 
 		// Handy helper functions for variables.
 		#region VariablesHelpers
@@ -1665,7 +1662,6 @@ namespace DalnoLin.SSIS
 					return new StandardValuesCollection(new string[] { "null context instance" });
 
 				Type CtxType = context.Instance.GetType();
-				PropertyInfo[] infos = CtxType.GetProperties();
 				PropertyInfo pInf = CtxType.GetProperty("PipelineTask", typeof(Microsoft.SqlServer.Dts.Runtime.TaskHost));
 				if (pInf == null)
 					return new StandardValuesCollection(new string[] { "null task host prop" });
@@ -1758,14 +1754,14 @@ namespace DalnoLin.SSIS
 			{
 				var endTime = System.Diagnostics.Stopwatch.GetTimestamp();
 
-				var barrier = (List<PerformanceProfilerTime>)_gates[name];
-				if (barrier == null)
+				var list = (List<PerformanceProfilerTime>)_gates[name];
+				if (list == null)
 				{
 					Debugger.Break();
 					throw new ArgumentException("Performance gate '" + name + "' does not exist");
 				}
 
-				PerformanceProfilerTime t = barrier[index];
+				PerformanceProfilerTime t = list[index];
 				t.SetEnd(endTime);
 			}
 
@@ -1777,7 +1773,7 @@ namespace DalnoLin.SSIS
 				{
 					total += list[count].Elapsed;
 				}
-				return (((total * 1000.0) / (double)list.Count) / (double)System.Diagnostics.Stopwatch.Frequency);
+				return (((total * 1000.0) / list.Count) / System.Diagnostics.Stopwatch.Frequency);
 			}
 
 			public static double GateMaxTime(string name)
@@ -1788,7 +1784,7 @@ namespace DalnoLin.SSIS
 				{
 					max = Math.Max(max, list[count].Elapsed);
 				}
-				return ((max * 1000.0) / (double)System.Diagnostics.Stopwatch.Frequency);
+				return ((max * 1000.0) / System.Diagnostics.Stopwatch.Frequency);
 			}
 		}
 
