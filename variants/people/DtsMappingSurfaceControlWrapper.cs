@@ -656,20 +656,20 @@ namespace DalnoLin.SSIS
                         );
                     if (hitInfo.RowIndex >= 0)
                     {
-                        string firstColumnName = (string)e.Data.GetData(typeof(string));
-                        string secondColumnName = this._controlMappingSurface.FirstMovableGridControl.GridControl.GetCellString(
+                        string secondColumnName = (string)e.Data.GetData(typeof(string));
+                        string firstColumnName = this._controlMappingSurface.FirstMovableGridControl.GridControl.GetCellString(
                             (int)hitInfo.RowIndex,
                             this._controlMappingSurface.FirstMovableGridControl.ColumnNameIndex);
 
                         BeforeMappingEventArgs eventArgs = new BeforeMappingEventArgs(
-                            this._firstTableColumns[secondColumnName],
-                            this._secondTableColumns[firstColumnName]
+                            this._firstTableColumns[firstColumnName],
+                            this._secondTableColumns[secondColumnName]
                             );
 
                         foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                         {
                             if ((object)connection.SourceConnectorControl == this._controlMappingSurface.FirstMovableGridControl
-                            &&  (string)connection.SourceConnectorObject == secondColumnName)
+                            &&  (string)connection.SourceConnectorObject == firstColumnName)
                             {
                                 RaiseBeforeMappingDeletedEvent(ref eventArgs);
                                 if (eventArgs.Cancelled)
@@ -687,7 +687,7 @@ namespace DalnoLin.SSIS
                             foreach (DtsSurfaceConnection connection in this._controlMappingSurface.Connections)
                             {
                                 if ((object)connection.DestinationConnectorControl == this._controlMappingSurface.SecondMovableGridControl
-                                &&  (string)connection.DestinationConnectorObject == firstColumnName)
+                                &&  (string)connection.DestinationConnectorObject == secondColumnName)
                                 {
                                     RaiseBeforeMappingDeletedEvent(ref eventArgs);
                                     if (eventArgs.Cancelled)
@@ -706,7 +706,7 @@ namespace DalnoLin.SSIS
                             RaiseBeforeMappingCreatedEvent(ref eventArgs);
                             if (!eventArgs.Cancelled)
                             {
-                                this._controlMappingSurface.AddConnector(secondColumnName, firstColumnName);
+                                this._controlMappingSurface.AddConnector(firstColumnName, secondColumnName);
                             }
                         }
                     }

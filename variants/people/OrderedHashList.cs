@@ -483,15 +483,7 @@ namespace DalnoLin.SSIS
 			
 			PurgeDeletedKeysInArrivalOrder();
 			
-			int depth;
-			int index;
-			
-			depth = 0;
-			index = -1;
-   
-			index = IndexOfArrivalOrder_Helper(depth, arrivalOrder, closeEnough, 0, _keysInArrivalOrder.Count - 1);
-			
-			return index;
+			return IndexOfArrivalOrder_Helper(0, arrivalOrder, closeEnough, 0, _keysInArrivalOrder.Count - 1);
 		}
 		
 		int IndexOfArrivalOrder_Helper(int depth, int arrivalOrder, bool closeEnough, int fromIndex, int toIndex)
