@@ -341,7 +341,7 @@ DTSCustomProperty100 manipulation code.
 						def.Add(((DateTime)defaultValue).ToBinary());
 					}
 					CustomProperty.Create(componentMetaData, propertyName, 
-						(object)def, description, allowExpressions);
+						def, description, allowExpressions);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
@@ -690,7 +690,7 @@ DTSCustomProperty100 manipulation code.
 					}
 					List<long> serializedValue 
 						= (List<long>)CustomProperty.Load(componentMetaData, propertyName, 
-							(object)def, ref loadErrorOccurred);
+							def, ref loadErrorOccurred);
 					if( serializedValue.Count == 0 ) {
 						return null;
 					} else {
@@ -881,7 +881,7 @@ DTSCustomProperty100 manipulation code.
 						val.Add(((DateTime)value).ToBinary());
 					}
 					Save(componentMetaData, propertyName, 
-						(object)val, containsLineageIDs);
+						val, containsLineageIDs);
 				} catch {
 					if( Debugger.IsAttached ) {
 						Debugger.Break();
