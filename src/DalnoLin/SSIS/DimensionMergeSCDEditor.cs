@@ -128,8 +128,12 @@ namespace DalnoLin.SSIS
                 }
                 else if (SSISUtility.DataTypeList.IntegralValued.Contains(_configurationBeingEdited.InputColumnDefinitions.GetItem(DimensionMergeSCDConfiguration.SCDColumnType.SCD2CurrentRecord).DataType))
                 {
-                    _configurationBeingEdited.SCD2CurrentMemberTrueValueForIntegers = Convert.ToInt64(txtCurrentMemberTrue.Text);
-                    _configurationBeingEdited.SCD2CurrentMemberFalseValueForIntegers = Convert.ToInt64(txtCurrentMemberFalse.Text);
+                    try
+                    {
+                        _configurationBeingEdited.SCD2CurrentMemberTrueValueForIntegers = Convert.ToInt64(txtCurrentMemberTrue.Text);
+                        _configurationBeingEdited.SCD2CurrentMemberFalseValueForIntegers = Convert.ToInt64(txtCurrentMemberFalse.Text);
+                    }
+                    catch { }
                 }
             }
 
@@ -213,6 +217,8 @@ namespace DalnoLin.SSIS
                         switch (col.DataType)
                         {
                             case DataType.DT_I1:
+                                col.AuditValueUnspecifiedInteger = Convert.ToSByte(col.AuditValueUnspecified);
+                                break;
                             case DataType.DT_UI1:
                                 col.AuditValueUnspecifiedInteger = Convert.ToByte(col.AuditValueUnspecified);
                                 break;

@@ -82,7 +82,7 @@ namespace DalnoLin.SSIS
             }
             else if (_key == null || right._key == null)
             {
-                result = -1;
+                result = _key == null ? -1 : 1;
             }
             else
             {
