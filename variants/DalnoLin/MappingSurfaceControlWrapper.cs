@@ -100,6 +100,7 @@ namespace DalnoLin.SSIS
             _controlTimer.Interval = _controlToolTip.ReshowDelay;
             _controlTimer.Tick += new EventHandler(_controlTimer_Tick);
             _controlTimer.Enabled = true;
+            _controlMappingSurface.Disposed += delegate { _controlTimer.Dispose(); };
             _controlMappingSurface.MouseLeave += new EventHandler(_controlMappingSurface_MouseLeave);
 
             ColumnInfo[] firstTableInformation = new ColumnInfo[firstTableColumns.Count];

@@ -177,12 +177,13 @@ namespace DalnoLin.SSIS
 
             //
             // timer that we use to avoid doing too much work when displaying tooltips;
-            // it's enabled from construction and left enabled
+            // it's enabled from construction and left enabled until the mapping surface is disposed
             //
             _controlTimer = new Timer();
             _controlTimer.Interval = _controlToolTip.ReshowDelay;
             _controlTimer.Tick += new EventHandler(_controlTimer_Tick);
             _controlTimer.Enabled = true;
+            _controlMappingSurface.Disposed += delegate { _controlTimer.Dispose(); };
 
             // We track the popup window that displays mouse-over column info (tooltip),
             // so we have to keep track of whether the mouse pointer is currently still

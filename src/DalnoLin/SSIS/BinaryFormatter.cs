@@ -86,7 +86,7 @@ namespace DalnoLin.SSIS
             }
             else
             {
-                throw (new ArgumentException(string.Format("BinaryFormatter does not support the {0} value {1}.", arg.GetType().Name, arg)));
+                throw (new ArgumentException(string.Format("BinaryFormatter does not support the {0} value {1}.", arg == null ? "null" : arg.GetType().Name, arg)));
             }
 
             string retVal = string.Empty;

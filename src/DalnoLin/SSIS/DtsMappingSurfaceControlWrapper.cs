@@ -63,6 +63,7 @@ namespace DalnoLin.SSIS
             this._controlTimer.Interval = this._controlToolTip.ReshowDelay;
             this._controlTimer.Tick += this._controlTimer_Tick;
             this._controlTimer.Enabled = true;
+            this._controlMappingSurface.Disposed += delegate { this._controlTimer.Dispose(); };
 
             this._controlMappingSurface.MouseLeave += this._controlMappingSurface_MouseLeave;
 
