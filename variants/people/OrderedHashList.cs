@@ -347,7 +347,7 @@ namespace DalnoLin.SSIS
 								}
 							}
 							
-							j = Math.Max(j, i);
+							j = Math.Max(j, i - 1);
 						}
 						catch (Exception exc)
 						{
@@ -468,6 +468,8 @@ namespace DalnoLin.SSIS
 		int IndexOfArrivalOrder(int arrivalOrder, bool closeEnough)
 		{
 			// Squeeze out all of the rows whose ArrivalOrder was not found
+			PurgeDeletedKeysInArrivalOrder();
+			
 			if (arrivalOrder == 0)
 			{
 				if (closeEnough)
@@ -480,8 +482,6 @@ namespace DalnoLin.SSIS
 			{
 				return -1;
 			}
-			
-			PurgeDeletedKeysInArrivalOrder();
 			
 			return IndexOfArrivalOrder_Helper(0, arrivalOrder, closeEnough, 0, _keysInArrivalOrder.Count - 1);
 		}
