@@ -38,7 +38,7 @@ namespace DalnoLin.SSIS.Tests
             Assert.False(error);
 
             CustomProperty.Remove(md, "Ids");
-            Assert.Null(CustomProperty.Load(md, "Ids", new List<int> { 1 }, ref error));
+            Assert.Equal(new List<int> { 1 }, CustomProperty.Load(md, "Ids", new List<int> { 1 }, ref error));
             Assert.True(error);
             Assert.Equal(2, md.CustomPropertyCollection.Count);
         }

@@ -73,14 +73,14 @@ namespace DalnoLin.SSIS
         }
 
         /// <summary>
-        /// Estimates the number of processor cores available to the current 
-        /// process from the highest bit set in its processor affinity mask.
+        /// Counts the processor cores available to the current 
+        /// process from the bits set in its processor affinity mask.
         /// Always returns at least one.
         /// </summary>
         public static int GetNumberOfProcessorCores()
         {
-            int affinityBits = Process.GetCurrentProcess().ProcessorAffinity.ToInt32();
-            int processorsAvailableToProcess = (int)Math.Log(affinityBits, 2) + 1;
+            long affinityBits = Process.GetCurrentProcess().ProcessorAffinity.ToInt64();
+            int processorsAvailableToProcess = Convert.ToString(affinityBits, 2).Replace("0", "").Length;
             return Math.Max(1, processorsAvailableToProcess);
         }
 
@@ -2282,11 +2282,11 @@ namespace DalnoLin.SSIS
 			{
 				lock (_lock)
 				{
+					_acquired = true;
 					for (int i = 0; i < _connections.Length; i++)
 					{
 						_connections[i] = _creator(transaction);
 					}
-					_acquired = true;
 				}
 			}
 
@@ -2396,7 +2396,7 @@ namespace DalnoLin.SSIS
 						loadErrorOccurred = true;
 						loadErrorMessage = "Unable to lock variable '" + variableName + "' for reading.";
 					}
-					if (!loadErrorOccurred) {
+					if (vars != null) {
 						if ((TypeCode)DtsConvert.TypeCodeFromVarType((ushort)vars[0].DataType) != TypeCode.String) {
 							loadErrorOccurred = true;
 							loadErrorMessage = "The variable " + variableName + " is not a String.";
@@ -2430,7 +2430,7 @@ namespace DalnoLin.SSIS
 						writeErrorOccurred = true;
 						writeErrorMessage = "Unable to lock variable '" + variableName + "' for writing.";
 					}
-					if (!writeErrorOccurred)
+					if (vars != null)
 					{
 						if (vars.Count == 1)
 						{
@@ -2506,7 +2506,7 @@ namespace DalnoLin.SSIS
 		#region Messaging
 		public class Messaging
 		{
-			static Hashtable _warningsFireAgain = new Hashtable();
+			static Hashtable _warningsFireAgain = Hashtable.Synchronized(new Hashtable());
 
 			public static void PostError(IDTSComponentMetaData100 componentMetaData, string message)
 			{

@@ -66,9 +66,9 @@ namespace DalnoLin.SSIS {
 		}
 
 		public static int GetNumberOfProcessorCores() {
-			int cpus = System.Diagnostics.Process.GetCurrentProcess().
-				ProcessorAffinity.ToInt32();		//	 get the process affinity mask
-			int cores = (int) System.Math.Log(cpus, 2) + 1; //	 +1: (0-based to 1-based counting)
+			long cpus = System.Diagnostics.Process.GetCurrentProcess().
+				ProcessorAffinity.ToInt64();		//	 get the process affinity mask
+			int cores = System.Convert.ToString(cpus, 2).Replace("0", "").Length; //	 one bit set per core
 			return System.Math.Max(1, cores);	//	 if failed, return 1 as a failover
 											//	 {cpus, 2} = {0x0f, 2} for a quad core
 		}
@@ -2454,7 +2454,7 @@ Variables
 						loadErrorOccurred = true;
 						loadErrorMessage = "Unable to lock variable '"+variableName+"' for reading.";
 					}
-					if( !loadErrorOccurred ) { //  1. variable locked
+					if( variable != null ) { //  1. variable locked
 						if( DtsConvert.TypeCodeFromVarType((ushort)variable[0].DataType) != TypeCode.String ) {
 							loadErrorOccurred = true;
 							loadErrorMessage = "The variable "+variableName+" is not a String.";
@@ -2485,7 +2485,7 @@ Variables
 						writeErrorOccurred = true;
 						writeErrorMessage = "Unable to lock variable '"+variableName+"' for writing.";
 					}
-					if( !writeErrorOccurred ) {   //  1. lock successful
+					if( variable != null ) {   //  1. lock successful
 						if( variable.Count != 1 ) {
 							writeErrorOccurred = true;
 							writeErrorMessage = "Multiple variables matched '"+variableName+"' - unable to write.";
@@ -2560,7 +2560,7 @@ Messaging
 	don't become unmanagable.
 ==============================================================================*/
 		public class Messaging {
-			private static Hashtable _warningsFireAgain = new Hashtable();
+			private static Hashtable _warningsFireAgain = Hashtable.Synchronized(new Hashtable());
 
 			public static void PostError(IDTSComponentMetaData100 componentMetaData, string message) {
 				bool cancel = false;
@@ -2632,10 +2632,10 @@ ConnectionPool
 			#region AcquirePool
 			public void AcquirePool(object transaction) {
 				lock(_lock) {
+					_acquired = true;
 					for( int i = 0; i < _connections.Length; i++ ) {
 						_connections[i] = _creator(transaction);
 					}
-					_acquired = true;
 				}
 			} 
 			#endregion
@@ -2769,7 +2769,7 @@ PerformanceProfiler
 				long end = Stopwatch.GetTimestamp();
 				List<PerformanceProfilerTime> times = (List<PerformanceProfilerTime>)_gates[name];
 				if( times == null ) {
-					Debugger.Break();
+					if( Debugger.IsAttached ) Debugger.Break();
 					throw new ArgumentException("Performance gate '"+name+"' does not exist");
 				}
 				PerformanceProfilerTime time = times[index];

@@ -27,7 +27,7 @@ namespace DalnoLin.SSIS
 	// use the TaskHost to get a list of variables.
 	public class Utility
 	{
-		private static Hashtable _warningsFireAgain = new Hashtable();
+		private static Hashtable _warningsFireAgain = Hashtable.Synchronized(new Hashtable());
 
 		#region Error Messages
 
@@ -241,8 +241,8 @@ namespace DalnoLin.SSIS
 
 		public static int GetNumberOfProcessorCores()
 		{
-			int affinity = Process.GetCurrentProcess().ProcessorAffinity.ToInt32();
-			int cores = (int)Math.Log(affinity, 2d) + 1;
+			long affinity = Process.GetCurrentProcess().ProcessorAffinity.ToInt64();
+			int cores = Convert.ToString(affinity, 2).Replace("0", "").Length;
 			return Math.Max(1, cores);
 		}
 
@@ -977,7 +977,7 @@ namespace DalnoLin.SSIS
 
 					object ret = Load(componentMetaData, propertyName, "{" + String.Join("\0-\0", defaultValue.ToArray()) + "}", ref loadErrorOccurred);
 
-					if (!loadErrorOccurred)
+					if (ret != null)
 					{
 						string work = (string)ret;
 						List<string> result = new List<string>();
@@ -1061,7 +1061,7 @@ namespace DalnoLin.SSIS
 					defaultValueStr += "}";
 
 					object ret = Load(componentMetaData, propertyName, defaultValueStr, ref loadErrorOccurred);
-					if (!loadErrorOccurred)
+					if (ret != null)
 					{
 						string work = (string)ret;
 						string work2 = work.Substring(1, work.Length - 2);
@@ -1578,7 +1578,7 @@ namespace DalnoLin.SSIS
 						loadErrorMessage = "Unable to lock variable '" + variableName + "' for reading.";
 					}
 
-					if (!loadErrorOccurred)
+					if (vars != null)
 					{
 						if (Microsoft.SqlServer.Dts.Runtime.DtsConvert.TypeCodeFromVarType((ushort)vars[0].DataType) != TypeCode.String)
 						{
@@ -1623,7 +1623,7 @@ namespace DalnoLin.SSIS
 						writeErrorMessage = "Unable to lock variable '" + variableName + "' for writing.";
 					}
 
-					if (!writeErrorOccurred)
+					if (vars != null)
 					{
 						if (vars.Count == 1)
 						{
@@ -1757,7 +1757,7 @@ namespace DalnoLin.SSIS
 				var list = (List<PerformanceProfilerTime>)_gates[name];
 				if (list == null)
 				{
-					Debugger.Break();
+					if (Debugger.IsAttached) Debugger.Break();
 					throw new ArgumentException("Performance gate '" + name + "' does not exist");
 				}
 
@@ -1840,11 +1840,11 @@ namespace DalnoLin.SSIS
 			{
 				lock (_lock)
 				{
+					_acquired = true;
 					for (int count = 0; count < _connections.Length; ++count)
 					{
 						_connections[count] = _creator(transaction);
 					}
-					_acquired = true;
 				}
 			}
 
